@@ -28,7 +28,7 @@ class Updater
             // Copy files (overwrite)
             foreach (var file in Directory.GetFiles(updateFolder, "*", SearchOption.AllDirectories))
             {
-                string relativePath = file.Substring(updateFolder.Length + 1);
+                string relativePath = Path.GetRelativePath(updateFolder, file);
                 string destPath = Path.Combine(installDir, relativePath);
                 string destDir = Path.GetDirectoryName(destPath);
 

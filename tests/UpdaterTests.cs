@@ -41,7 +41,7 @@ public class UpdaterTests
         File.WriteAllText(Path.Combine(update, "update.txt"), exe);
         var game = Process.Start(new ProcessStartInfo(exe) { RedirectStandardInput = true });
 
-        Run(update);
+        Run(update + "/");
 
         Assert.True(game.WaitForExit(5000));
         Assert.True(File.Exists(Path.Combine(root, "install", "data", name)));
